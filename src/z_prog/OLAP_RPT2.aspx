@@ -1,7 +1,7 @@
 <%@ Page Language="C#" AutoEventWireup="true" CodeFile="OLAP_RPT2.aspx.cs" Inherits="OLAP_RPT2" %>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>OLAP銷售分析</title></head>
+<head runat="server"><meta charset="utf-8" /><title>OLAP銷售分析</title></head>
 <body>
 <form id="form1" runat="server">
 <asp:ScriptManager ID="ScriptManager1" runat="server" />
