@@ -104,7 +104,7 @@ namespace DevExpress.PivotGrid
 {
     using DevExpress.Web.ASPxPivotGrid;
 
-    //資料區欄位依列欄位與欄欄位的值加總
+    //資料區欄位依列欄位與欄欄位的值加總 (文字欄位則計數)
     public static class PivotTable
     {
         public static List<object[]> Build(ASPxPivotGrid grid, IEnumerable data)
@@ -121,8 +121,9 @@ namespace DevExpress.PivotGrid
                 foreach (PivotGridField v in values)
                 {
                     decimal sum;
+                    object value = DataBinder.Eval(item, v.FieldName);
                     sums.TryGetValue(r + "\t" + c + " " + v.FieldName, out sum);
-                    sums[r + "\t" + c + " " + v.FieldName] = sum + Convert.ToDecimal(DataBinder.Eval(item, v.FieldName));
+                    sums[r + "\t" + c + " " + v.FieldName] = sum + (value is string ? 1 : Convert.ToDecimal(value));
                 }
             }
             List<string> heads = colKeys.SelectMany(c => values.Select(v => c + " " + v.FieldName)).ToList();
