@@ -121,9 +121,10 @@ namespace DevExpress.PivotGrid
                 foreach (PivotGridField v in values)
                 {
                     decimal sum;
+                    string cell = r + "\t" + c + " " + v.FieldName;
                     object value = DataBinder.Eval(item, v.FieldName);
-                    sums.TryGetValue(r + "\t" + c + " " + v.FieldName, out sum);
-                    sums[r + "\t" + c + " " + v.FieldName] = sum + (value is string ? 1 : Convert.ToDecimal(value));
+                    sums.TryGetValue(cell, out sum);
+                    sums[cell] = sum + (value is string ? 1 : Convert.ToDecimal(value));
                 }
             }
             List<string> heads = colKeys.SelectMany(c => values.Select(v => c + " " + v.FieldName)).ToList();
