@@ -70,9 +70,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
 
     public string getPivotGridFieldsArea(ASPxPivotGrid gv)
     {
-        string sJSON = "";
-
-        sJSON = "{";
+        string sJSON = "{";
         for (int i = 0; i < gv.Fields.Count - 1; i++)
         {
             DevExpress.Web.ASPxPivotGrid.PivotGridField myFields = gv.Fields[i];
@@ -86,9 +84,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
 
     public string getPivotGridFieldsAreaIndex(ASPxPivotGrid gv)
     {
-        string sJSON = "";
-
-        sJSON = "{";
+        string sJSON = "{";
         for (int i = 0; i < gv.Fields.Count - 1; i++)
         {
             DevExpress.Web.ASPxPivotGrid.PivotGridField myFields = gv.Fields[i];
@@ -294,7 +290,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
 
         DateTime dtBeg = Convert.ToDateTime(deBEGDT.Text);
         DateTime dtEnd = Convert.ToDateTime(deENDDT.Text);
-        TimeSpan tsTotal = (TimeSpan)(dtEnd - dtBeg);
+        TimeSpan tsTotal = dtEnd - dtBeg;
 
         if (tsTotal.Days < 0)
         {
@@ -351,11 +347,10 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
         ASPxPivotGridExporter1.OptionsPrint.PrintDataHeaders = DefaultBoolean.True;
 
         string fileName = string.Empty;
-        cSYS_PROCDAT procdat = new cSYS_PROCDAT();
-        procdat = mf.GetProcText(mf.ISDBNULLT(Request.QueryString["Sel"]));
+        cSYS_PROCDAT procdat = mf.GetProcText(mf.ISDBNULLT(Request.QueryString["Sel"]));
         if (procdat.PROC_TEXT.Length > 0)
         {
-            fileName = string.Format("{0}", procdat.PROC_TEXT);
+            fileName = procdat.PROC_TEXT;
         }
 
         ASPxPivotGridExporter1.ExportXlsToResponse(fileName, saveAs);
@@ -379,7 +374,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
             wcfOLAPLOG.Area = getPivotGridFieldsArea(gv1);
             wcfOLAPLOG.AreaIndex = getPivotGridFieldsAreaIndex(gv1);
 
-            string sJSON = mf.rwOLAPLOG(wcfOLAPLOG);
+            mf.rwOLAPLOG(wcfOLAPLOG);
         }
     }
     protected void reloadOLAP_Click(object sender, EventArgs e)
@@ -393,7 +388,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
         wcfOLAPLOG.Area = "";
         wcfOLAPLOG.AreaIndex = "";
 
-        string sJSON = mf.rwOLAPLOG(wcfOLAPLOG);
+        mf.rwOLAPLOG(wcfOLAPLOG);
 
         Response.Redirect("MainPage.aspx?Sel=OLAP");
     }
