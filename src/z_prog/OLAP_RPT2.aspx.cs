@@ -106,7 +106,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
         try
         {
             var o1 = Newtonsoft.Json.Linq.JObject.Parse(jsonA);
-            string[] propertyName1 = o1.Properties().Select(item => item.Name.ToString()).ToArray();  //取出Json Properties Name
+            string[] propertyName1 = o1.Properties().Select(item => item.Name).ToArray();  //取出Json Properties Name
             string[] propertyArea1 = o1.Properties().Select(item => item.Value.ToString()).ToArray();  //取出Json Properties Value
 
             if (propertyArea1 != null)
@@ -114,7 +114,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
                 for (int i = 0; i < o1.Count; i++)
                 {
                     string fieldID = propertyName1[i];
-                    string fieldPosition = propertyArea1[i].Replace("\"", ""); ;
+                    string fieldPosition = propertyArea1[i].Replace("\"", "");
 
                     for (int j = 0; j < gv.Fields.Count; j++)
                     {
@@ -145,7 +145,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
             }
 
             var o2 = Newtonsoft.Json.Linq.JObject.Parse(jsonB);
-            string[] propertyName2 = o2.Properties().Select(item => item.Name.ToString()).ToArray();  //取出Json Properties Name
+            string[] propertyName2 = o2.Properties().Select(item => item.Name).ToArray();  //取出Json Properties Name
             string[] propertyArea2 = o2.Properties().Select(item => item.Value.ToString()).ToArray();  //取出Json Properties Value
 
             if (propertyArea2 != null)
@@ -153,7 +153,7 @@ public partial class OLAP_RPT2 : System.Web.UI.Page
                 for (int i = 0; i < o2.Count; i++)
                 {
                     string fieldID = propertyName2[i];
-                    string fieldPosition = propertyArea2[i].Replace("\"", ""); ;
+                    string fieldPosition = propertyArea2[i].Replace("\"", "");
 
                     for (int j = 0; j < gv.Fields.Count; j++)
                     {
